@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Options;
 using Oracle.ManagedDataAccess.Client;
-using Oracle.ManagedDataAccess.Types;
 using Quartz;
 using System.Net.Http;
 using System.Net.NetworkInformation;
@@ -49,7 +48,7 @@ namespace RenleLio.PRIME.DataSync
             .ConfigureAppConfiguration(builder => ConfigureConfigurationBuilder(args, builder))
             .ConfigureServices((hostContext, services) =>
             {
-                services.Configure<APIConfiguration>(hostContext.Configuration.GetSection("APIConfiguration"));
+                services.Configure<List<APIConfiguration>>(hostContext.Configuration.GetSection("APIConfiguration"));
                 services.Configure<PRIMEConfiguration>(hostContext.Configuration.GetSection("PRIMEConfiguration"));
                 // Each key/value pair in this section becomes a serial-to-meter-id entry. Values
                 // must parse as Guids.
