@@ -146,8 +146,9 @@ public class RenleLioClient
             // sortable "s" format with no offset.
             var requestUrl = $"{connection.ApiEndpoint}api/app/meter-reading/by-meter-id?MeterId={meterId}&StartTime={queryFrom.ToString("s")}&EndTime={queryTo.ToString("s")}&MaxResultCount=96";
             HttpResponseMessage response = await client.GetAsync(requestUrl);
-            // The status code is not checked. A body with no "items" field yields the
-            // constructor's empty list.
+            // An error status throws here and gives null. A body with no "items" field yields
+            // the constructor's empty list.
+            response.EnsureSuccessStatusCode();
             string result = await response.Content.ReadAsStringAsync();
             List<MeterReadingResultItem>? data = JsonConvert.DeserializeObject<MeterReadingResult>(result)!.Items;
             return data;

@@ -39,7 +39,7 @@ public class CurrentDateJob : IJob
             ppApiClients.Add(new RenleLioClient(apiCfg.Connection));
 
         string conString = $"User Id={primeCfg.UserId};Password={primeCfg.Password};Data Source={primeCfg.Server}/{primeCfg.Database};";
-        OracleConnection con = new OracleConnection(conString);
+        using OracleConnection con = new OracleConnection(conString);
         con.Open();
         // Local midnight. Only its year, month and day reach the query.
         DateTime today = DateTime.Now.Date;
@@ -47,7 +47,7 @@ public class CurrentDateJob : IJob
         foreach (var mp in mappingCfg)
         {
             string serialNo = mp.Key;
-            OracleCommand cmd = con.CreateCommand();
+            using OracleCommand cmd = con.CreateCommand();
             cmd.BindByName = true;
             var primeData = await GetReadings(cmd, serialNo, mp.Value, today);
             Console.WriteLine(JsonConvert.SerializeObject(primeData)??"");
@@ -63,7 +63,7 @@ public class CurrentDateJob : IJob
         // Query is a format string: {0} serial, {1} year, {2} month, {3} day. The numbers are
         // unpadded, e.g. month 3, not 03.
         cmd.CommandText = String.Format(primeCfg.Query, serialNo, queryDate.Year.ToString(), queryDate.Month.ToString(), queryDate.Day.ToString());
-        var reader = await cmd.ExecuteReaderAsync();
+        using var reader = await cmd.ExecuteReaderAsync();
         while (await reader.ReadAsync())
         {
             // Columns are fixed: date, then time text, kWh export, kVArh export, kWh import, kVArh
