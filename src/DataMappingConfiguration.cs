@@ -1,5 +1,3 @@
-using RenleLio.PRIME.DataSync.Config;
-
 namespace RenleLio.PRIME.DataSync;
 
 /// <summary>

@@ -1,13 +1,8 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Options;
-using Oracle.ManagedDataAccess.Client;
 using Quartz;
 using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Runtime.CompilerServices;
-using RenleLio.PRIME.DataSync;
 using RenleLio.PRIME.DataSync.Config;
 using RenleLio.PRIME.DataSync.Jobs;
 

@@ -1,13 +1,8 @@
 using Newtonsoft.Json;
-using System.Net.Http.Headers;
 using IdentityModel.Client;
 using System.Text;
 using RenleLio.PRIME.DataSync.DTO;
-using Microsoft.VisualBasic;
-using Newtonsoft.Json.Linq;
-using static System.Net.Mime.MediaTypeNames;
 using RenleLio.PRIME.DataSync.Config;
-using Microsoft.Extensions.Configuration;
 
 
 namespace RenleLio.PRIME.DataSync;

@@ -5,8 +5,6 @@ using RenleLio.PRIME.DataSync.DTO;
 using Quartz;
 using System;
 using Microsoft.Extensions.Options;
-using static System.Collections.Specialized.BitVector32;
-using System.Data;
 using System.Linq;
 
 namespace RenleLio.PRIME.DataSync.Jobs;
