@@ -17,13 +17,13 @@ public class CurrentDateJob : IJob
     private List<APIConfiguration> renlelioAPIConfigs;
     private PRIMEConfiguration primeCfg;
     private DataMappingConfiguration mappingCfg;
-    private List<RenleLioClient> ppApiClients = new List<RenleLioClient>();
+    private List<RenleLioClient> renlelioClients = new List<RenleLioClient>();
 
     public CurrentDateJob(IOptions<PRIMEConfiguration> primeConfig, IOptions<DataMappingConfiguration> mappingConfig, 
-                                        IOptions<List<APIConfiguration>> ppApiCfg) { 
+                                        IOptions<List<APIConfiguration>> apiConfig) { 
         primeCfg = primeConfig.Value;
         mappingCfg = mappingConfig.Value;
-        renlelioAPIConfigs = ppApiCfg.Value;
+        renlelioAPIConfigs = apiConfig.Value;
     }
 
     /// <summary>
@@ -34,7 +34,7 @@ public class CurrentDateJob : IJob
     {
         //Prepare RenleLio Clients
         foreach (APIConfiguration apiCfg in renlelioAPIConfigs)
-            ppApiClients.Add(new RenleLioClient(apiCfg.Connection));
+            renlelioClients.Add(new RenleLioClient(apiCfg.Connection));
 
         string conString = $"User Id={primeCfg.UserId};Password={primeCfg.Password};Data Source={primeCfg.Server}/{primeCfg.Database};";
         using OracleConnection con = new OracleConnection(conString);
