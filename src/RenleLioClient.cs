@@ -145,8 +145,7 @@ public class RenleLioClient
             // the constructor's empty list.
             response.EnsureSuccessStatusCode();
             string result = await response.Content.ReadAsStringAsync();
-            List<MeterReadingResultItem>? data = JsonConvert.DeserializeObject<MeterReadingResult>(result)!.Items;
-            return data;
+            return JsonConvert.DeserializeObject<MeterReadingResult>(result)!.Items;
         }
         catch(Exception ex)
         {

@@ -48,7 +48,7 @@ public class CurrentDateJob : IJob
             using OracleCommand cmd = con.CreateCommand();
             cmd.BindByName = true;
             var primeData = await GetReadings(cmd, serialNo, mp.Value, today);
-            Console.WriteLine(JsonConvert.SerializeObject(primeData)??"");
+            Console.WriteLine(JsonConvert.SerializeObject(primeData));
             await cmd.DisposeAsync();
         }
         await con.CloseAsync();
@@ -67,7 +67,7 @@ public class CurrentDateJob : IJob
             // Columns are fixed: date, then time text, kWh export, kVArh export, kWh import, kVArh
             // import.
             var date = reader.GetDateTime(0);
-            Console.WriteLine(date.ToString("s") ?? "");
+            Console.WriteLine(date.ToString("s"));
             var timePart = reader.GetString(1);
             decimal kWhR = reader.GetDecimal(2);
             decimal kVarhR = reader.GetDecimal(3);
